@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<w:EditBox id="txtOrderId" runat="server" Bind="Order.Id" />

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<w:EditBox id="txtInvoiceTotal" runat="server" Bind="Order.Id" />

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<w:EditBox id="txtPlaced" runat="server" Bind="Order.Placed" />

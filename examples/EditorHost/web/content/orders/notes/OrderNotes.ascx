@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<w:EditBox id="txtNote" runat="server" Bind="Order.Reference" />
