@@ -262,7 +262,7 @@ namespace Welririx.UI.Web
 
 		public static string Format(object value)
 		{
-			return value is string ? JSUtils.Quote((string)value) : value == null ? "null" : value.ToString();
+			return value is string ? "\"" + ((string)value).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"" : value == null ? "null" : value.ToString();
 		}
 
 		/// <summary>Returns the output log since the last call and empties it.</summary>
