@@ -26,7 +26,7 @@ namespace Welririx.Content.Editor.Tests
 				System.IO.File.Copy(file, target);
 			}
 			Directory.CreateDirectory(Path.Combine(WebFolder, "bin"));
-			foreach (string assembly in new[] { "EditorHost.exe", "Welririx.dll", "Welririx.Content.Editor.dll" })
+			foreach (string assembly in new[] { "EditorHost.exe", "Welririx.dll", "Welririx.Content.Editor.dll", "Welririx.Content.Editor.Tests.dll", "xunit.core.dll", "xunit.abstractions.dll", "xunit.assert.dll" })
 				System.IO.File.Copy(Path.Combine(output, assembly), Path.Combine(WebFolder, "bin", assembly));
 			m_Host = Host.Start(WebFolder);
 		}
@@ -45,6 +45,14 @@ namespace Welririx.Content.Editor.Tests
 		{
 			output = Run(line);
 			return int.Parse(Regex.Match(output, @"opened applet (\d+)").Groups[1].Value);
+		}
+
+		/// <summary>The id of the tree node whose bind this is, as the output shows it.</summary>
+		public static string Node(string output, string bind)
+		{
+			Match node = Regex.Match(output, "(?<=\")[^\"<>]*-_-" + Regex.Escape(bind) + "(?=\")");
+			Assert.True(node.Success, "no node " + bind);
+			return node.Value;
 		}
 
 		public string File(string path)
