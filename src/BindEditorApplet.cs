@@ -1821,8 +1821,7 @@ namespace Welririx.Content.Editor
             SaveStateValue(m_LOAD_COMP_METHODS, loadCompMethods);
             SaveStateValue(m_SHOW_CHECKBOX, showTreeNodeCheckBox);
             SaveStateValue(m_LOAD_NONDB_PROPS, loadNonDBProps);
-            // This flag is always saved as false, whatever is passed in.
-            SaveStateValue(m_SHOW_BASECOMP_FORCOLL, false);
+            SaveStateValue(m_SHOW_BASECOMP_FORCOLL, showBaseCompForColl);
             SaveStateValue(m_BIND_TEMP, bind);
             SaveStateValue(m_SOURCE_CTRL, base.VContext.SourceID);
             SaveStateValue(m_PROP_NAME, propName);

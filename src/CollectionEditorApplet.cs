@@ -49,7 +49,7 @@ namespace Welririx.Content.Editor
 			SaveStateValue(m_ParentsBind, parentsBind );
 			// The dialog is 850 by 650. Its caption is the display name plus " Collection", for
 			// example "Links Collection".
-			return OpenModalWindow( string.Format("{0}/CollectionEditor.aspx?title={1}", PagePath, propertyId), 850, 650, propertyDisplayName + " Collection" );
+			return OpenModalWindow( string.Format("{0}/CollectionEditor.aspx?title={1}", PagePath, HttpUtility.UrlEncode(propertyId)), 850, 650, propertyDisplayName + " Collection" );
 		}
 
 		#region Startup

@@ -66,10 +66,10 @@ namespace Welririx.Content.Editor
             const string startScript = 
                 "{0}/pageEditor.aspx?title={1}&moniker={2}&page={3}"; 
 
-            // Query string values are formatted into the URL without encoding, so an '&' or '#' in
-            // the title or name splits the URL.
+            // Query string values are URL-encoded, so an '&' or '#' in the title or name stays in
+            // its value.
             return OpenWindow(String.Format(startScript, PagePath, 
-                title, appletMoniker, originalFileName), 800, 600);
+                HttpUtility.UrlEncode(title), HttpUtility.UrlEncode(appletMoniker), HttpUtility.UrlEncode(originalFileName)), 800, 600);
         }
 
         //***********************************************
@@ -93,7 +93,7 @@ namespace Welririx.Content.Editor
                 "{0}/pageEditor.aspx?title={1}&moniker={2}&page={3}&parentPage={4}";
 
             return OpenWindow(String.Format(startScript, PagePath,
-                title, moniker, subDocName, welririxPage), 800, 600);
+                HttpUtility.UrlEncode(title), HttpUtility.UrlEncode(moniker), HttpUtility.UrlEncode(subDocName), HttpUtility.UrlEncode(welririxPage)), 800, 600);
         }
 
         //***********************************************
@@ -110,7 +110,7 @@ namespace Welririx.Content.Editor
                 "{0}/pageEditor.aspx?title={1}&extComp={2}&page={3}"; 
 
             return OpenWindow(String.Format(startScript, PagePath, 
-                title, compMoniker, originalFileName), 800, 600);
+                HttpUtility.UrlEncode(title), HttpUtility.UrlEncode(compMoniker), HttpUtility.UrlEncode(originalFileName)), 800, 600);
         }
 
         //***********************************************
@@ -176,7 +176,7 @@ namespace Welririx.Content.Editor
                         "{0}/pageEditor.aspx?title={1}&extComp={2}&page={3}";
 
                         result = OpenModalWindow(String.Format(startScript, PagePath,
-                        title, componentMoniker, fileName), 800, 600, title);
+                        HttpUtility.UrlEncode(title), HttpUtility.UrlEncode(componentMoniker), HttpUtility.UrlEncode(fileName)), 800, 600, title);
                         
                 }
                 else
@@ -186,7 +186,7 @@ namespace Welririx.Content.Editor
                         "{0}/pageEditor.aspx?title={1}&extComp={2}&page={3}";
 
                     result = OpenWindow(String.Format(startScript, PagePath,
-                        title, componentMoniker, fileName), 800, 600);
+                        HttpUtility.UrlEncode(title), HttpUtility.UrlEncode(componentMoniker), HttpUtility.UrlEncode(fileName)), 800, 600);
 
                     
                 }

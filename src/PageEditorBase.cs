@@ -186,13 +186,10 @@ namespace Welririx.Content.Editor
                     if (iChangeCount < 0)
                         iChangeCount = 0;
 
-                     // srcName and propName are written inside single quotes without
-                     // JSUtils.Quote, unlike the other calls, so a quote in either ends the string
-                     // early.
                      script.Append(String.Format(
-                            "doc.updateCollectionItemsCount( '{0}' , '{1}' , {2} );",
-                            srcName,
-                            propName,
+                            "doc.updateCollectionItemsCount( {0} , {1} , {2} );",
+                            JSUtils.Quote(srcName),
+                            JSUtils.Quote(propName),
                             iChangeCount));
                 }
 
@@ -281,9 +278,8 @@ namespace Welririx.Content.Editor
 							script.Append(string.Format("doc.updateDeepProperty('{0}', '{1}', {2}, [",
 								ctrlName,attr.Name,JSUtils.Quote(attr.Value)));
 							bool firstPass = false;
-							// Stack enumeration runs from the innermost id outward. Each entry is
-							// written as ", 'x'", so the array text starts with a comma and has
-							// doubled commas between entries.
+							// Stack enumeration runs from the innermost id outward, and the ids
+							// are separated by ", ".
 							foreach(string prop in nestedPropertyNames)
 							{
 								if(!firstPass)
@@ -292,9 +288,9 @@ namespace Welririx.Content.Editor
 								}
 								else
 								{
-									script.Append(",");
+									script.Append(", ");
 								}
-								script.Append(string.Format(", '{0}'",prop));
+								script.Append(string.Format("'{0}'",prop));
 							}
 							script.Append("]);\n");
 						}

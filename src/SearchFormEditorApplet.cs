@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Web;
 using Welririx.Core;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
@@ -34,9 +35,8 @@ namespace Welririx.Content.Editor
 		{
 			SaveStateValue(FileNameSession, fileName);
 			SaveStateValue(RelativePathSession, fullRelPath);
-			// The title and file name go into the URL without encoding. Lite mode makes PageEditor
-			// set _liteMode.
-			return OpenWindow( string.Format("{0}/pageEditor.aspx?title={1}&page={2}&lite=true", PagePath, title , fileName), 800, 600 );
+			// The title and file name are URL-encoded. Lite mode makes PageEditor set _liteMode.
+			return OpenWindow( string.Format("{0}/pageEditor.aspx?title={1}&page={2}&lite=true", PagePath, HttpUtility.UrlEncode(title) , HttpUtility.UrlEncode(fileName)), 800, 600 );
 		}
 
 		/// <summary>
@@ -123,9 +123,8 @@ namespace Welririx.Content.Editor
 			Result result = Result.Success;
 			manager = null;
 			string fullrelpath = GetStateValue( RelativePathSession ) as string;
-			// The manager is built for the path saved by InitView. Result is always Success, so a
-			// null manager has to be checked by the caller.
-			CreateGeneralManager(fullrelpath,out manager);
+			// The manager is built for the path saved by InitView, and its load's result is returned.
+			result = CreateGeneralManager(fullrelpath,out manager);
 			return result;
 		}
 

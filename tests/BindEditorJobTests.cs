@@ -120,6 +120,13 @@ namespace Welririx.Content.Editor.Tests
 		}
 
 		[Fact]
+		public void CollectionShowsItsChildComponentWhenAsked()
+		{
+			Assert.Contains("\"O-_-Sample.OrderLine-_-Sample.OrderLine-_-Sample.OrderLine-_-Sample.OrderLine.-_-Order.Lines.-_- -_-Order.Lines\", \"Lines\");",
+				Expand(Open("No Bind", " true false true true"), "Order"));
+		}
+
+		[Fact]
 		public void NodeOfTheWrongTypeIsRefusedAndTheEditorStaysOpen()
 		{
 			string output = Select(Open("No Bind", "", obType: "P"), "Order");

@@ -1,4 +1,7 @@
+using System.Collections;
 using System.IO;
+using System.Text;
+using System.Xml;
 using Xunit;
 
 namespace Welririx.Content.Editor.Tests
@@ -130,8 +133,46 @@ namespace Welririx.Content.Editor.Tests
 				+ "doc.updateCollectionItemProperty(\"lnk1\",\"Links\",\"l2\",\"Text\",\"x_lt_un\\u003cy\",\"True\");"
 				+ "doc.updateCollectionItemProperty(\"lnk1\",\"Links\",\"l1\",\"Text\",\"Uno\",\"False\");"
 				+ "doc.deleteCollectionItem(\"lnk1\",\"Links\",\"l3\", \"False\");"
-				+ "doc.updateCollectionItemsCount( 'lnk1' , 'Links' , 2 );", output);
+				+ "doc.updateCollectionItemsCount( \"lnk1\" , \"Links\" , 2 );", output);
 			Assert.DoesNotContain("\"l4\"", output);
+		}
+
+		[Fact]
+		public void CollectionCountQuotesItsNames()
+		{
+			m_Host.Run(OpenOrders, "call PageEditorApplet EditCollection \"ln'k\\\\1\" \"Links\" \"Link\" \"LinkProxy\" \"\" \"Orders.aspx\" \"Sample.Orders\" false \"\" \"Orders.aspx\"");
+			string output = m_Host.Run("set properties <COLLECTION><PROPERTIES id=\"l1\" oldId=\"\"/></COLLECTION>", "call CollectionEditorApplet DefaultSaveRule");
+			Assert.Contains("doc.updateCollectionItemsCount( \"ln\\u0027k\\\\1\" , \"Links\" , 1 );", output);
+		}
+
+		[Theory]
+		[InlineData("call PageEditorApplet InitView \"Orders.aspx\" \"Orders & Returns\" \"\" \"Sample.Orders\"", "/pageEditor.aspx?title=Orders+%26+Returns&moniker=Sample.Orders&page=Orders.aspx")]
+		[InlineData("call PageEditorApplet InitView \"ucDetails\" \"OrderDetails.ascx\" \"Orders.aspx\" \"Orders & Returns\" \"\" \"Sample.Orders\"", "/pageEditor.aspx?title=Orders+%26+Returns&moniker=Sample.Orders&page=OrderDetails.ascx&parentPage=Orders.aspx")]
+		[InlineData("call PageEditorApplet InitView false \"OrderCard.ascx\" \"Orders & Returns\" \"\" \"Sample.Order\"", "/pageEditor.aspx?title=Orders+%26+Returns&extComp=Sample.Order&page=OrderCard.ascx")]
+		[InlineData("call PageEditorApplet InitView false \"Sample.Agency.Invoice\" \"Orders & Returns\" \"\"", "/pageEditor.aspx?title=Orders+%26+Returns&extComp=Sample.Order&page=Sample_Agency_InvoiceControl.ascx")]
+		[InlineData("call PageEditorApplet InitView false false \"Sample.Agency.Invoice\" \"Orders & Returns\" \"\"", "/pageEditor.aspx?title=Orders+%26+Returns&extComp=Sample.Order&page=Sample_Agency_InvoiceControl.ascx")]
+		[InlineData("call SearchFormEditorApplet InitView \"content/search/OrderSearch.aspx\" \"OrderSearch.aspx\" \"Orders & Returns\"", "/pageEditor.aspx?title=Orders+%26+Returns&page=OrderSearch.aspx&lite=true")]
+		public void WindowUrlsEncodeTheirValues(string open, string url)
+		{
+			string output = m_Host.Run(open);
+			Assert.Contains(": " + url + "\n", output);
+			Assert.Contains("<title>\n\tOrders & Returns\n</title>", output.Replace("\r", ""));
+		}
+
+		[Fact]
+		public void CollectionEditorUrlEncodesItsTitle()
+		{
+			string output = m_Host.Run("call CollectionEditorApplet InitView \"lnk1\" \"Links & Tags\" \"Link\" \"\" \"LinkProxy\" \"\" \"Orders.aspx\" \"Sample.Orders\" false \"\" \"Orders.aspx\"");
+			Assert.Contains(": /CollectionEditor.aspx?title=Links+%26+Tags\n", output);
+			Assert.Contains("document.title=\"Links & Tags\";", output);
+		}
+
+		[Fact]
+		public void SearchFormThatCannotBeLoadedFails()
+		{
+			string output = m_Host.Run("call SearchFormEditorApplet InitView \"content/search/Missing.aspx\" \"Missing.aspx\" \"Search\"");
+			Assert.Contains("loaded: Error 44101", output);
+			Assert.Contains("result: Error 44101", m_Host.Run("set properties <controls/>", "call SearchFormEditorApplet DefaultSaveRule"));
 		}
 
 		[Fact]
@@ -154,6 +195,31 @@ namespace Welririx.Content.Editor.Tests
 			{
 				File.WriteAllText(Path.Combine(m_Host.WebFolder, "content/search/OrderSearch.aspx"), page);
 			}
+		}
+	}
+
+	/// <summary>
+	/// A page editor that builds the nested-property update script, as subclasses do.
+	/// </summary>
+	public class NestedPropertyEditor : PageEditorBase
+	{
+		public string Script(string xml)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(xml);
+			StringBuilder script = new StringBuilder();
+			BuildUpdateScript("ctl", doc.DocumentElement, new Stack(), script);
+			return script.ToString();
+		}
+	}
+
+	public class UpdateScriptTests
+	{
+		[Fact]
+		public void NestedIdsAreListedInnermostFirst()
+		{
+			Assert.Equal("doc.updateDeepProperty('ctl', 'Text', \"x\", ['b', 'a']);\ndoc.updateDeepProperty('ctl', 'Width', \"2\", ['a']);\n",
+				new NestedPropertyEditor().Script("<c><p id=\"a\"><q id=\"b\"><r id=\"c\" Text=\"x\"/></q><q id=\"d\" Width=\"2\"/></p></c>"));
 		}
 	}
 }
