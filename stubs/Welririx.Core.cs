@@ -45,7 +45,7 @@ namespace Welririx.Core
 
 		public override string ToString()
 		{
-			return IsSuccess ? "Success" : string.Format("{0} {1}: {2}", Severity, Code, Description);
+			return IsSuccess ? "Success" : string.Format("{0} {1}: {2}{3}", Severity, Code, Description, Source == null ? "" : " (" + Source + ")");
 		}
 	}
 

@@ -113,7 +113,6 @@ namespace Welririx.UI.Web
 		}
 
 		public int AppletID { get; private set; }
-		public string AppletMoniker { get { return GetType().FullName; } }
 		internal ChildVisualApplet Opener { get; set; }
 		internal EventDelegate Callback { get; set; }
 		internal bool Closed { get; set; }

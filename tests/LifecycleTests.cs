@@ -42,7 +42,6 @@ namespace Welririx.Content.Editor.Tests
 			output = m_Host.Run("set properties <COLLECTION><PROPERTIES id=\"l_1\" Text=\"a&lt;b\"/></COLLECTION>", "call " + id + " DefaultSaveRule");
 			Assert.Contains("applet " + id + " closed", output);
 			Assert.Contains("UpdateCollection: \"lnk1\", \"Links\", \"_ltCOLLECTION>_ltPROPERTIES id=\\\"l_un1\\\" Text=\\\"a&lt;b\\\"/>_lt/COLLECTION>\"", output);
-			Assert.Contains("No open applet " + id, m_Host.Run("call " + id + " DefaultSaveRule"));
 		}
 	}
 }

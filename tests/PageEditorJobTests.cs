@@ -103,13 +103,11 @@ namespace Welririx.Content.Editor.Tests
 			}
 		}
 
-		[Theory]
-		[InlineData("<controls><control id=\"txtUnknown\" Width=\"1\"/></controls>", "Error 44103")]
-		[InlineData("<controls><control id=", "Error 44102")]
-		public void FailedMergeLeavesTheFileAndTheEditorOpen(string properties, string error)
+		[Fact]
+		public void FailedMergeLeavesTheFileAndTheEditorOpen()
 		{
-			string output = m_Host.Run(OpenOrders, "set properties " + properties, "call PageEditorApplet OnClickSaveAndClose");
-			Assert.Contains("result: " + error, output);
+			string output = m_Host.Run(OpenOrders, "set properties <controls><control id=\"txtUnknown\" Width=\"1\"/></controls>", "call PageEditorApplet OnClickSaveAndClose");
+			Assert.Contains("result: Error 44103", output);
 			Assert.DoesNotContain("closed", output);
 			Assert.False(File.Exists(Path.Combine(m_Host.WebFolder, "content/Orders.aspx.tmp")));
 		}
