@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Web.Hosting;
 
 namespace EditorHost
 {
@@ -10,10 +9,9 @@ namespace EditorHost
 	/// </summary>
 	public static class Program
 	{
-		public static int Main(string[] args)
+		public static int Main()
 		{
-			string webFolder = args.Length > 0 ? Path.GetFullPath(args[0]) : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web");
-			Host host = Host.Start(webFolder);
+			Host host = Host.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web"));
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{
