@@ -221,15 +221,18 @@ namespace Welririx.Core.Business
 			return Assemblies().Select(a => a.GetType(moniker)).FirstOrDefault(t => t != null);
 		}
 
+		private static bool s_BinLoaded;
+
 		/// <summary>
-		/// The loaded assemblies, after loading those in bin/.
+		/// The loaded assemblies, after loading those in bin/ (once).
 		/// </summary>
 		internal static Assembly[] Assemblies()
 		{
 			string bin = HttpRuntime.BinDirectory;
-			if (bin != null && Directory.Exists(bin))
+			if (!s_BinLoaded && bin != null && Directory.Exists(bin))
 				foreach (string file in Directory.GetFiles(bin, "*.dll").Concat(Directory.GetFiles(bin, "*.exe")))
 					Assembly.Load(AssemblyName.GetAssemblyName(file));
+			s_BinLoaded = true;
 			return AppDomain.CurrentDomain.GetAssemblies();
 		}
 	}

@@ -310,8 +310,8 @@ namespace Welririx.UI.Web
 
 		internal static Result Call(int appletId, string method, object[] args)
 		{
-			ChildVisualApplet applet = Find(appletId.ToString());
-			return applet == null ? new Result(-1, ResultSeverity.Error, "No open applet " + appletId) : Call(applet, method, args);
+			ChildVisualApplet applet;
+			return !s_Open.TryGetValue(appletId, out applet) ? new Result(-1, ResultSeverity.Error, "No open applet " + appletId) : Call(applet, method, args);
 		}
 
 		internal static Result OpenWindow(ChildVisualApplet applet, string url, string kind)
