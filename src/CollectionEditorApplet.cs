@@ -64,7 +64,7 @@ namespace Welririx.Content.Editor
 			string childItemProxyManagerName = GetStateValue( m_CollectionProxyManager ) as string;
 			Button newButton = p.FindControl( "ActionButton" ) as Button;
 
-			string name = (GetStateValue(m_PropertyDisplayName)).ToString();
+			string name = GetStateValue(m_PropertyDisplayName) as string;
 			// An empty display name falls back to the generic "New Item" label.
 			if(name!=null && name.Length>0)
 			{

@@ -32,6 +32,10 @@ namespace Welririx.Content.Editor.Tests
 			Assert.Contains("_pageAppletMoniker='Sample.Orders';", output);
 			Assert.Contains("window._parentsBind='Order';", output);
 			Assert.Contains("applet " + id + " loaded: Success", output);
+
+			// With no display name the button falls back to "New Item".
+			m_Host.Open(OpenCollectionEditor.Replace("\"Link\"", "null"), out output);
+			Assert.Contains(">New Item</button>", output);
 		}
 
 		[Fact]
