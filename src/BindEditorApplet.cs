@@ -1417,11 +1417,16 @@ namespace Welririx.Content.Editor
                             {
                                 if (!typeof(IComponentCollection).IsAssignableFrom(parentType))
                                 {
-                                    // This assumes parentType or one of its bases declares the
-                                    // public static GetTableNameOfChildCollection. Otherwise
-                                    // methods is null.
+                                    // When parentType, an interface say, does not declare the
+                                    // public static GetTableNameOfChildCollection, the type of its
+                                    // instance is asked, as PopulateType does.
                                     MethodInfo methods = parentType.GetMethod("GetTableNameOfChildCollection", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
-                                    object answer = methods.Invoke(null, new object[] { text });
+                                    IComponent comp = methods == null ? this.GetInstance(parentType, tss) : null;
+                                    if (comp != null)
+                                    {
+                                        methods = comp.GetType().GetMethod("GetTableNameOfChildCollection", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
+                                    }
+                                    object answer = methods == null ? null : methods.Invoke(null, new object[] { text });
                                     if (answer == null)
                                     {
                                         return result;

@@ -127,6 +127,13 @@ namespace Welririx.Content.Editor.Tests
 		}
 
 		[Fact]
+		public void DatabaseOnlyModeAsksAnInterfacesInstanceForItsChildCollections()
+		{
+			string output = Expand(Open("No Bind", " true false false false"), "Shipment", "Shipment.Order");
+			Assert.Contains("-_-Shipment.Order.Lines\", \"Lines\");", output);
+		}
+
+		[Fact]
 		public void NodeOfTheWrongTypeIsRefusedAndTheEditorStaysOpen()
 		{
 			string output = Select(Open("No Bind", "", obType: "P"), "Order");

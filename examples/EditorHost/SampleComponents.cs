@@ -10,8 +10,15 @@ using Welririx.Core.Data;
 // the tables of its child collections.
 namespace Sample
 {
+	[Description("An order as a shipment sees it.")]
+	public interface IOrder : IComponent
+	{
+		[Description("The order's lines.")]
+		OrderLineCollection Lines { get; }
+	}
+
 	[Description("An order placed by a customer.")]
-	public class Order : Component
+	public class Order : Component, IOrder
 	{
 		public Order() { Customer = new Customer(); Lines = new OrderLineCollection(); }
 
@@ -126,22 +133,27 @@ namespace Sample
 	{
 		public override IComponent NewChild() { return new OrderLine(); }
 
+		[Description("The order that holds the lines.")]
+		public Order Parent { get; set; }
+
 		public static Result GetFKRelationships(RelationPool pool) { return OrderLine.GetFKRelationships(pool); }
 	}
 
 	[Description("A shipment of an order, added to the orders page by a page extension.")]
 	public class Shipment : Component
 	{
+		public Shipment() { Order = new Order(); }
+
 		[Description("The shipment number.")]
 		public int Id { get; set; }
 		[Description("The order shipped.")]
-		public Order Order { get; set; }
+		public IOrder Order { get; set; }
 		[Description("Who carries the shipment.")]
 		public string Carrier { get; set; }
 
 		public static void GetSchemaTable(SchemaTable table)
 		{
-			Order.Fill(table, "Shipments", "Shipment", "SHIPMENT_ID",
+			Sample.Order.Fill(table, "Shipments", "Shipment", "SHIPMENT_ID",
 				new SchemaColumn("SHIPMENT_ID", "Id", "int", null),
 				new SchemaColumn("ORDER_ID", "Order", "int", "Sample.Orders"),
 				new SchemaColumn("CARRIER", "Carrier", "varchar", null));
