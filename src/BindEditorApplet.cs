@@ -593,7 +593,7 @@ namespace Welririx.Content.Editor
                 string relation = GetFKRelationships(t, prefix, tss);
                 Type relType = GetObjectFromRelation(relation, t, st, out col);
                 // col is the matched column only when a relation was found. With no match it is
-                // the last column of the table.
+                // the last column of the table, relType is null and no filter bind is built.
                 string pk = col.CommonID;
 
                 if (typeof(IComponent).IsAssignableFrom(relType))
@@ -609,7 +609,7 @@ namespace Welririx.Content.Editor
                 }
                 // When the related type is not a component, the column's own CommonID is used as
                 // the key, giving "Col.Col".
-                retVal = col.CommonID + "." + pk;
+                retVal = relType == null ? retVal : col.CommonID + "." + pk;
             }
             return retVal;
         }
@@ -860,11 +860,12 @@ namespace Welririx.Content.Editor
                 tree.RootNode.DisplayText = compId;
                 AgencyPageExtensionColl coll = null;
                 // Code 44031 means the page or its component list was not found. Page extensions
-                // can still provide components in that case, so loading goes on.
+                // can still provide components in that case, so loading goes on. The lookup's own
+                // result does not replace the page's.
                 if (result.IsSuccess || result.Code == 44031)
                 {
                     string parentPageName = (string)GetStateValue(m_PARENT_PAGE_NAME);
-                    result = ServerApplication.GetPageExtensionCollection(Moniker.GetFamilyName(compId), Moniker.GetCompName(compId), parentPageName, ref coll);
+                    ServerApplication.GetPageExtensionCollection(Moniker.GetFamilyName(compId), Moniker.GetCompName(compId), parentPageName, ref coll);
                     if (coll != null && coll.List.Count > 0)
                     {
                         // Finding any extension clears the earlier 44031 failure.
@@ -1351,8 +1352,9 @@ namespace Welririx.Content.Editor
         private string GetCorrectMoniker(string oldMoniker, Type type)
         {
             string newMoniker = oldMoniker;
-            // Code and employee components are rooted at the page's main component rather than at
-            // their own moniker. This only happens when the opening moniker can be loaded.
+            // Code and employee components are rooted at the opening moniker rather than at their
+            // own. When that moniker cannot be loaded, the parents bind's main component is used, or
+            // their own moniker.
             if (typeof(IComponentCode).IsAssignableFrom(type) || typeof(IEmployee).IsAssignableFrom(type))
             {
                 bool isCompMon = (bool)GetStateValue(m_IS_COMP_MONIKER);
@@ -1369,7 +1371,7 @@ namespace Welririx.Content.Editor
 
                 ServerApplication.MonkConfig.LoadMoniker(newMoniker, true, ref mon);
 
-                if (mon != null) //if applet monk cannot be retrieved do not change moniker.
+                if (mon == null) //if applet monk cannot be retrieved do not change moniker.
                 {
                     string parentsBind = this.GetStateValue<string>(m_PARENTS_BIND);
                     string baseComp = GetParentComponent(parentsBind);
