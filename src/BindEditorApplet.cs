@@ -514,7 +514,7 @@ namespace Welririx.Content.Editor
                     IComponentCollection ico = (IComponentCollection)GetInstance(GetNodeBind(tss.ActionNodeId));
                     if (ico != null)
                     {
-                        return ((IComponentCollection)ico).NewChild().GetType();
+                        return ico.NewChild().GetType();
                     }
                     else
                     {
@@ -539,7 +539,7 @@ namespace Welririx.Content.Editor
                 IComponentCollection ico = (IComponentCollection)GetInstance(GetNodeBind(tss.ActionNodeId));
                 if (ico != null)
                 {
-                    return ((IComponentCollection)ico).NewChild().GetType();
+                    return ico.NewChild().GetType();
                 }
                 else
                 {
@@ -551,7 +551,7 @@ namespace Welririx.Content.Editor
 
         private Type GetObjectFromRelation(string relation, Type comp, SchemaTable table, out SchemaColumn col)
         {
-            Type type = (Type)null;
+            Type type = null;
             col = null;
             // The loop returns the property type of the first column whose FKey equals the
             // relation. The out column is left at the last column examined, even when nothing
@@ -633,7 +633,7 @@ namespace Welririx.Content.Editor
             // group-box or checkbox close paths below.
             if (tss.SelectedNodeIds.Count > 0 && tss.CheckedNodeIds.Count == 0)
             {
-                string oType = ((string)GetStateValue(m_OBJ_TYPE));
+                string oType = (string)GetStateValue(m_OBJ_TYPE);
                 // "any" accepts every node. Otherwise the node's type letter must equal the
                 // requested one. Nodes typed as the address interface are always accepted.
                 if (oType.ToLower() == "any" || oType == this.GetNodeOType(tss.SelectedNodeIds[0]) || this.GetNodeType(tss.SelectedNodeIds[0]).Equals("Welririx.Property.IAddress"))
@@ -917,7 +917,7 @@ namespace Welririx.Content.Editor
                     }
                     if (!found)
                     {
-                        result = new Result(44031, ResultSeverity.Error, string.Format("The {0} component list id does not exist in the configuration file.", (object)actualCompId));
+                        result = new Result(44031, ResultSeverity.Error, string.Format("The {0} component list id does not exist in the configuration file.", actualCompId));
                     }
                 }
                 else if (pageItems[0].BusinessObjects.Count > 0)
@@ -947,7 +947,7 @@ namespace Welririx.Content.Editor
             result = PageFinder.ReturnPagesForMoniker(base.VContext.Page, appletMoniker, out BusObject);
             if (result.IsSuccess && BusObject != null)
             {
-                foreach (BusObjPageItem busObj in (ArrayList)BusObject)
+                foreach (BusObjPageItem busObj in BusObject)
                 {
                     // Page names are compared ignoring case. pageName must not be null here.
                     if (busObj.PageName != null && (busObj.PageName.ToUpper() == pageName.ToUpper()))
@@ -959,7 +959,7 @@ namespace Welririx.Content.Editor
                     {
                         // An entry can be added once for a user container and again for a tab
                         // container, because the inner breaks only leave their own loop.
-                        foreach (UserContainerPageItem container in (ArrayList)busObj.UserContainerItems)
+                        foreach (UserContainerPageItem container in busObj.UserContainerItems)
                         {
                             if (container.UserControlName != null && (container.UserControlName.ToUpper() == pageName.ToUpper()))
                             {
@@ -967,7 +967,7 @@ namespace Welririx.Content.Editor
                                 break;
                             }
                         }
-                        foreach (TabContainerPageItem tabContainer in (ArrayList)busObj.TabContainers)
+                        foreach (TabContainerPageItem tabContainer in busObj.TabContainers)
                         {
                             if (tabContainer.UserControlName != null && (tabContainer.UserControlName.ToUpper() == pageName.ToUpper()))
                             {
@@ -1680,9 +1680,9 @@ namespace Welririx.Content.Editor
             {
                 if (st.PrimaryKeyColl.Count == 1)
                 {
-                    SchemaColumn col = st.Columns.GetByName(((string)st.PrimaryKeyColl[0]));
+                    SchemaColumn col = st.Columns.GetByName((string)st.PrimaryKeyColl[0]);
                     pk = col.CommonID;
-                    m_dbProdFamAndTable[st.ProductFamily + "." + st.Name] = (st.ProductFamily + "." + st.CommonID);
+                    m_dbProdFamAndTable[st.ProductFamily + "." + st.Name] = st.ProductFamily + "." + st.CommonID;
                 }
                 else
                 {

@@ -45,7 +45,7 @@ namespace Welririx.Content.Editor
 			SaveStateValue(m_Moniker, moniker );
 			// Stored boxed, so InitialLoad must unbox it with a bool cast. Storing any other type
 			// there would make that cast throw.
-			SaveStateValue(m_IsCompMon, (Boolean)isCompMon );
+			SaveStateValue(m_IsCompMon, isCompMon );
 			SaveStateValue(m_ParentsBind, parentsBind );
 			// The dialog is 850 by 650. Its caption is the display name plus " Collection", for
 			// example "Links Collection".
@@ -55,7 +55,7 @@ namespace Welririx.Content.Editor
 		#region Startup
 		protected override Result InitialLoad()
 		{
-			Welririx.UI.Web.Controls.Page p = (Welririx.UI.Web.Controls.Page)Page;
+			Welririx.UI.Web.Controls.Page p = Page;
 			string s = GetStateValue(m_CollectionHtml) as string;
 			LiteralControl c = new LiteralControl( s);
 			// Inserted at index 0 so the collection markup comes before every other control in the

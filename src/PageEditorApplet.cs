@@ -369,11 +369,11 @@ namespace Welririx.Content.Editor
 					{
 						pageName = pageName.Substring (pageName.LastIndexOf("\\") + 1);
 					}
-                    foreach (object myItem in pages)
+                    foreach (BusObjPageItem myItem in pages)
                     {
-                        if (((BusObjPageItem)myItem).PageName.ToUpper() == pageName.ToUpper())
+                        if (myItem.PageName.ToUpper() == pageName.ToUpper())
                         {
-                            item = myItem as BusObjPageItem;
+                            item = myItem;
                             break;
                         }
                     }

@@ -402,7 +402,7 @@ namespace Welririx.Content.Editor
 
                 editorBox.GroupBoxTitle = filePath;
 
-                manager = new PageManager(Page as System.Web.UI.Page, useTempFiles);
+                manager = new PageManager(Page, useTempFiles);
 
                 // The page item and root path are passed only when a page item exists; the shorter
                 // overload is used otherwise.
@@ -421,16 +421,16 @@ namespace Welririx.Content.Editor
             }
             else
             {
-                manager = new PageManager((System.Web.UI.Page)(object)VContext.Page, useTempFiles);
+                manager = new PageManager(VContext.Page, useTempFiles);
 
                 if (pageItem != null)
                 {
-                    result = manager.LoadAS_X(null, null, ((System.Web.UI.Page)(object)VContext.Page).MapPath(filePath),
+                    result = manager.LoadAS_X(null, null, VContext.Page.MapPath(filePath),
                         pageItem, rootPath);
                 }
                 else
                 {
-                    result = manager.LoadAS_X(null, null, ((System.Web.UI.Page)(object)VContext.Page).MapPath(filePath));
+                    result = manager.LoadAS_X(null, null, VContext.Page.MapPath(filePath));
                 }
             }
                 

@@ -78,9 +78,9 @@ namespace Welririx.Content.Editor
 								validCommands.Add(command);
 							}
 						}
-						foreach (object command in validCommands)
+						foreach (MenuCommand command in validCommands)
 						{
-							actionButton.ContextMenu.Remove((MenuCommand)command);
+							actionButton.ContextMenu.Remove(command);
 						}
 					}
 				}
