@@ -353,12 +353,12 @@ namespace Welririx.Content.Editor
                 // Both the type name and the moniker are read back out of the expanded node's id.
                 // The root node's id carries no moniker, so for the root the component moniker
                 // saved in state is used as the type name instead.
-                string id = GetNodeType(tss.ActionNodeId);
+                string typeName = GetNodeType(tss.ActionNodeId);
                 string moniker = GetPartOfID(tss.ActionNodeId, 3);
-                if (id == "Root" && string.IsNullOrEmpty(moniker))
+                if (typeName == "Root" && string.IsNullOrEmpty(moniker))
                 {
                     moniker = GetStateValue(m_COMP_MONIKER) as string;
-                    id = moniker;
+                    typeName = moniker;
                     if (string.IsNullOrEmpty(moniker))
                     {
                         // This only happens in the component-moniker mode, where no moniker was
@@ -368,7 +368,7 @@ namespace Welririx.Content.Editor
                     }
                 }
                 Type t = null;
-                result = GetObjectType(id, out t);
+                result = GetObjectType(typeName, out t);
                 if (result.IsSuccess)
                 {
                     // PopulateTypes replaces tss with a fresh selection state whose action node is
@@ -709,7 +709,7 @@ namespace Welririx.Content.Editor
                 {
                     string item = null;
                     // The type letters are P for primitive, C for collection and O (the default)
-                    // for object, as produced by GetNodeType(Type).
+                    // for object, as produced by GetNodeOType(Type).
                     switch (oType)
                     {
                         case "P": item = "primitive (number, string, date, etc.)"; break;
@@ -940,14 +940,14 @@ namespace Welririx.Content.Editor
         {
             pageItems = new List<BusObjPageItem>();
             Result result = Result.Success;
-            BusObjPageCollection BusObject = null;
+            BusObjPageCollection pages = null;
             // This collects at most one item per page entry: an exact page-name match ends the
             // search. For user controls (".ascx"), items are collected through their user or tab
             // containers.
-            result = PageFinder.ReturnPagesForMoniker(base.VContext.Page, appletMoniker, out BusObject);
-            if (result.IsSuccess && BusObject != null)
+            result = PageFinder.ReturnPagesForMoniker(base.VContext.Page, appletMoniker, out pages);
+            if (result.IsSuccess && pages != null)
             {
-                foreach (BusObjPageItem busObj in BusObject)
+                foreach (BusObjPageItem busObj in pages)
                 {
                     // Page names are compared ignoring case. pageName must not be null here.
                     if (busObj.PageName != null && (busObj.PageName.ToUpper() == pageName.ToUpper()))
@@ -1137,9 +1137,9 @@ namespace Welririx.Content.Editor
             }
             if (provider is MethodInfo)
             {
-                MethodInfo pi = provider as MethodInfo;
+                MethodInfo mi = provider as MethodInfo;
 
-                if (arrMethodFields.Contains(pi.Name))
+                if (arrMethodFields.Contains(mi.Name))
                 {
                     retVal = true;
                 }
@@ -1163,8 +1163,8 @@ namespace Welririx.Content.Editor
                 result = ServerApplication.LoadMonikerAssembly(m);
                 if (result.IsSuccess)
                 {
-                    string classD = m.Namespace + "." + m.ClassName;
-                    Type baseNode = m.Assembly.GetType(classD);
+                    string className = m.Namespace + "." + m.ClassName;
+                    Type baseNode = m.Assembly.GetType(className);
                     if (baseNode != null && !this.HasFormulaInvisible(baseNode))
                     {
                         var comp = ServerApplication.NewComponent(moniker, this.CurrentUser);
@@ -1225,7 +1225,7 @@ namespace Welririx.Content.Editor
                     {
                         if (baseNode == null)
                         {
-                            result = new Result("BindEditorApplet.LoadTreeForComponent", -1, ResultSeverity.Fatal, "Could not get the '" + classD + "' component from assembly '" + m.Assembly.FullName + "' make sure component exists.");
+                            result = new Result("BindEditorApplet.LoadTreeForComponent", -1, ResultSeverity.Fatal, "Could not get the '" + className + "' component from assembly '" + m.Assembly.FullName + "' make sure component exists.");
                         }
                     }
                 }
@@ -1248,8 +1248,8 @@ namespace Welririx.Content.Editor
                 result = ServerApplication.LoadMonikerAssembly(m);
                 if (result.IsSuccess)
                 {
-                    string classD = m.Namespace + "." + m.ClassName;
-                    Type baseNode = m.Assembly.GetType(classD);
+                    string className = m.Namespace + "." + m.ClassName;
+                    Type baseNode = m.Assembly.GetType(className);
                     if (baseNode != null && !this.HasFormulaInvisible(baseNode))
                     {
                         string pk = GetCompPK(m, null);
@@ -1396,9 +1396,9 @@ namespace Welririx.Content.Editor
             bool showBaseCompForColl = (bool)GetStateValue(m_SHOW_BASECOMP_FORCOLL);
             bool showCheckbox = GetStateValue(m_SHOW_CHECKBOX) != null && (bool)GetStateValue(m_SHOW_CHECKBOX);
             string oType = (string)GetStateValue(m_OBJ_TYPE);
-            string id = GetNodeType(nodeType);
+            string nodeOType = GetNodeOType(nodeType);
             bool selected = false;
-            string e = string.Concat(this.GetNodeBind(tss.ActionNodeId), '.', text);
+            string nodeBind = string.Concat(this.GetNodeBind(tss.ActionNodeId), '.', text);
             string pk = string.Empty;
             string bindMoniker = string.Empty;
 
@@ -1422,13 +1422,13 @@ namespace Welririx.Content.Editor
                                     // When parentType, an interface say, does not declare the
                                     // public static GetTableNameOfChildCollection, the type of its
                                     // instance is asked, as PopulateType does.
-                                    MethodInfo methods = parentType.GetMethod("GetTableNameOfChildCollection", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
-                                    IComponent comp = methods == null ? this.GetInstance(parentType, tss) : null;
+                                    MethodInfo mi = parentType.GetMethod("GetTableNameOfChildCollection", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
+                                    IComponent comp = mi == null ? this.GetInstance(parentType, tss) : null;
                                     if (comp != null)
                                     {
-                                        methods = comp.GetType().GetMethod("GetTableNameOfChildCollection", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
+                                        mi = comp.GetType().GetMethod("GetTableNameOfChildCollection", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
                                     }
-                                    object answer = methods == null ? null : methods.Invoke(null, new object[] { text });
+                                    object answer = mi == null ? null : mi.Invoke(null, new object[] { text });
                                     if (answer == null)
                                     {
                                         return result;
@@ -1455,13 +1455,13 @@ namespace Welririx.Content.Editor
                     result = ServerApplication.GetType(mon, ref nodeType);
                 }
             }
-            string id1 = SetNodeId(nodeType, e, mon, pk, bindMoniker, colType);
-            TreeNodeWeb tnw = new TreeNodeWeb(id1, text);
+            string nodeId = SetNodeId(nodeType, nodeBind, mon, pk, bindMoniker, colType);
+            TreeNodeWeb tnw = new TreeNodeWeb(nodeId, text);
             using (WelririxCXDReader cxdr = new WelririxCXDReader())
             {
                 tnw.ToolTip = cxdr.GetDescForMember(parentType, text);
             }
-            tnw.HasCheckBox = showCheckbox && oType.Equals(id);
+            tnw.HasCheckBox = showCheckbox && oType.Equals(nodeOType);
             tnw.MightHaveChildren = !TypeIsPrimitive(nodeType);
             // This throws if a node id is added twice. Ids include the full bind, so duplicates
             // only arise when a node is repopulated.
@@ -1543,7 +1543,7 @@ namespace Welririx.Content.Editor
         private Result AddTreeTypeNode(TreeSelectionState tss, string text, Type nodeType, string mon, Type parentType)
         {
             Result result = Result.Success;
-            string e = this.GetNodeBind(tss.ActionNodeId) + "." + text;
+            string nodeBind = this.GetNodeBind(tss.ActionNodeId) + "." + text;
             string compMoniker = string.Empty;
             string pk = string.Empty;
             if (nodeType != null)
@@ -1562,7 +1562,7 @@ namespace Welririx.Content.Editor
                 compMoniker = mon;
                 mon = GetMoniker(tss.ActionNodeId);
             }
-            TreeNodeWeb tnw = new TreeNodeWeb(SetNodeId(nodeType, e, mon, pk, compMoniker, " ", false), text);
+            TreeNodeWeb tnw = new TreeNodeWeb(SetNodeId(nodeType, nodeBind, mon, pk, compMoniker, " ", false), text);
             tnw.MightHaveChildren = !TypeIsPrimitive(nodeType);
             tnw.IsSortedByText = true;
             tnw.IsInitiallyExpanded = true;
@@ -1617,7 +1617,7 @@ namespace Welririx.Content.Editor
         {
             // The letter "C" forced for collections is what DefaultSelectRule compares against the
             // requested object type through GetNodeOType.
-            string type = isCollection ? "C" : this.GetNodeType(t);
+            string type = isCollection ? "C" : this.GetNodeOType(t);
             // Node ids pack eight fields joined by "-_-": [0] type letter, [1] type full name, [2]
             // top moniker, [3] component moniker, [4] top moniker + "." + pk, [5] bind + "." + pk,
             // [6] column type, [7] bind. For example, type "O", full name "A.B", top moniker "M",
@@ -1627,7 +1627,7 @@ namespace Welririx.Content.Editor
             return string.Format("{1}{0}{2}{0}{3}{0}{6}{0}{3}.{5}{0}{4}.{5}{0}{7}{0}{4}", m_TypeDecorator, type, t.FullName, topMon, bind, pk, compMon, columnType);
         }
 
-        private string GetNodeType(Type nodeType)
+        private string GetNodeOType(Type nodeType)
         {
             string type = null;
             if (this.TypeIsPrimitive(nodeType))
@@ -2066,8 +2066,8 @@ namespace Welririx.Content.Editor
             bool loadCompMethods = GetStateValue(m_LOAD_COMP_METHODS) == null || (bool)GetStateValue(m_LOAD_COMP_METHODS);
             if (!HasFormulaInvisible(baseNode))
             {
-                PropertyInfo[] items1 = baseNode.GetProperties();
-                foreach (PropertyInfo pi in items1)
+                PropertyInfo[] properties = baseNode.GetProperties();
+                foreach (PropertyInfo pi in properties)
                 {
                     if (!CanIgnore(pi))
                     {

@@ -67,18 +67,17 @@ namespace Welririx.Content.Editor
 					}
 					if (actionButton != null)
 					{
-						// Despite its name, this list collects the commands to remove. They are
-						// gathered first and removed afterwards, so the context menu is never
-						// changed while it is being enumerated.
-						ArrayList validCommands = new ArrayList();
+						// The commands to remove are gathered first and removed afterwards, so the
+						// context menu is never changed while it is being enumerated.
+						ArrayList commandsToRemove = new ArrayList();
 						foreach (MenuCommand command in actionButton.ContextMenu)
 						{
 							if (ValidControls.IndexOf(command.ID) == -1)
 							{
-								validCommands.Add(command);
+								commandsToRemove.Add(command);
 							}
 						}
-						foreach (MenuCommand command in validCommands)
+						foreach (MenuCommand command in commandsToRemove)
 						{
 							actionButton.ContextMenu.Remove(command);
 						}
