@@ -11,7 +11,6 @@ using Welririx.Core.Attributes;
 using Welririx.Core.Business;
 using Welririx.Core.CXD;
 using Welririx.Core.Data;
-using Welririx.Core.Logging;      // ILog Interface
 using Welririx.Resources;
 using Welririx.UI.Web;
 using Welririx.UI.Web.ContentManager;
@@ -504,7 +503,7 @@ namespace Welririx.Content.Editor
             Type baseNode = possibleCollectionType;
             if (typeof(IComponentCollection).IsAssignableFrom(possibleCollectionType))
             {
-                string t = Welririx.Core.Business.Moniker.GetMonikerName(possibleCollectionType);
+                string t = Moniker.GetMonikerName(possibleCollectionType);
                 // This assumes the moniker name is at least ten characters long and ends in
                 // "Collection". A shorter name throws.
                 t = t.Substring(0, t.Length - "Collection".Length);
@@ -602,10 +601,8 @@ namespace Welririx.Content.Editor
                 }
                 else
                 {
-                    ILog log = ServerApplication.Log;
-                    string entry = "Expecting foreignkey {0} of {1} to be a component but its {2}";
-                    object[] args = new object[3] { col.CommonID, type, relType == null ? "null" : relType.FullName };
-                    log.ErrorFormat(entry, args);
+                    ServerApplication.Log.ErrorFormat("Expecting foreignkey {0} of {1} to be a component but its {2}",
+                        col.CommonID, type, relType == null ? "null" : relType.FullName);
                 }
                 // When the related type is not a component, the column's own CommonID is used as
                 // the key, giving "Col.Col".
@@ -1155,9 +1152,8 @@ namespace Welririx.Content.Editor
         private Result LoadTreeForComponent(Tree tree, string compMon, string compId, string bind, string mon)
         {
             Result result = Result.Success;
-            string moniker = compMon;
             Moniker m = null;
-            result = ServerApplication.GetMoniker(moniker, false, ref m);
+            result = ServerApplication.GetMoniker(compMon, false, ref m);
             if (result.IsSuccess)
             {
                 result = ServerApplication.LoadMonikerAssembly(m);
@@ -1167,7 +1163,7 @@ namespace Welririx.Content.Editor
                     Type baseNode = m.Assembly.GetType(className);
                     if (baseNode != null && !this.HasFormulaInvisible(baseNode))
                     {
-                        var comp = ServerApplication.NewComponent(moniker, this.CurrentUser);
+                        var comp = ServerApplication.NewComponent(compMon, this.CurrentUser);
                         // Instances are kept per component id so GetInstance can later walk
                         // property paths from real objects. The first id registered wins.
                         if (!_mainComponents.ContainsKey(compId))
@@ -1240,9 +1236,8 @@ namespace Welririx.Content.Editor
         private Result AddComponentToTree(string compMon, string compId, string parentNodeId, string bind, string mon)
         {
             Result result = Result.Success;
-            string moniker = compMon;
             Moniker m = null;
-            result = ServerApplication.GetMoniker(moniker, false, ref m);
+            result = ServerApplication.GetMoniker(compMon, false, ref m);
             if (result.IsSuccess)
             {
                 result = ServerApplication.LoadMonikerAssembly(m);
@@ -1695,8 +1690,7 @@ namespace Welririx.Content.Editor
         private string GetCompPK(Moniker m, TreeSelectionState tss)
         {
             Type baseNode = null;
-            Result result;
-            result = ServerApplication.GetType(m.MonikerName, ref baseNode);
+            ServerApplication.GetType(m.MonikerName, ref baseNode);
             return this.GetCompPK(baseNode, tss);
         }
 
@@ -1851,8 +1845,7 @@ namespace Welririx.Content.Editor
             tss.ActionNodeId = parentNode;
 
             Result result = Result.Success;
-            // result is always a success at this point, so only the visibility test decides.
-            if (result.IsSuccess && !this.HasFormulaInvisible(baseNode))
+            if (!this.HasFormulaInvisible(baseNode))
             {
                 Type type = baseNode;
                 if (typeof(IComponentCollection).IsAssignableFrom(baseNode))
@@ -1956,9 +1949,7 @@ namespace Welririx.Content.Editor
                 }
                 else
                 {
-                    string monikerName = Moniker.GetMonikerName(type);
-                    IComponent rv = null;
-                    rv = this.GetInstance(type, tss);
+                    IComponent rv = this.GetInstance(type, tss);
                     if (rv != null)
                     {
                         return rv.GetTheSchemaTable();

@@ -323,8 +323,7 @@ namespace Welririx.Content.Editor
             fileName = null;
             rootPath = null;
 
-            XmlDocument configDoc = null;
-            configDoc = AgencyConfig.OpenDocToRead();
+            XmlDocument configDoc = AgencyConfig.OpenDocToRead();
             XmlNode extClassNode = AgencyConfig.GetExtClassNode(
                     configDoc, agencyNamespace, agencyClassName);
 
