@@ -81,7 +81,7 @@ namespace Welririx.Content.Editor
 			base.OnInit(e);
 		}
 
-        #region Web Toolkit Generated Code
+        #region Web Form Designer generated code
 		private void InitializeComponent()
 		{
 			this.Load += new System.EventHandler(this.Page_Load);
