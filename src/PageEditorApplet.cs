@@ -22,7 +22,7 @@ namespace Welririx.Content.Editor
 	/// </summary>
 	public class PageEditorApplet : PageEditorBase
 	{
-        private static readonly string OrigFileNameMon = "OrigName";
+        private static readonly string OrigFileName = "OrigName";
         private static readonly string PagesAppletMoniker = "AppletMoniker";
         private static readonly string ComponentMoniker = "ComponentMoniker";
         private static readonly string SubDocCont = "SubDocumentContainer"; 
@@ -56,7 +56,7 @@ namespace Welririx.Content.Editor
         public Result InitView(string originalFileName, string title, 
             string description, string appletMoniker, bool useTempFiles)
         {
-            SaveStateValue(OrigFileNameMon, originalFileName);
+            SaveStateValue(OrigFileName, originalFileName);
             SaveStateValue(PagesAppletMoniker, appletMoniker);
             
             // Every InitView stores UseTempFiles; the manager builders read it as false when it is
@@ -83,7 +83,7 @@ namespace Welririx.Content.Editor
             // changes how the page is found and skips adding page extensions.
             SaveStateValue(IsSubDocument, true);
             SaveStateValue(SubDocCont, subDocContainer);
-            SaveStateValue(OrigFileNameMon, subDocName);
+            SaveStateValue(OrigFileName, subDocName);
             SaveStateValue(PagesAppletMoniker, moniker);
             SaveStateValue(WelririxPage, welririxPage);
 
@@ -101,7 +101,7 @@ namespace Welririx.Content.Editor
         public Result InitView(bool useTempFiles, string originalFileName, 
             string title, string description, string compMoniker)
         {
-            SaveStateValue(OrigFileNameMon, originalFileName);
+            SaveStateValue(OrigFileName, originalFileName);
             SaveStateValue(ComponentMoniker, compMoniker);
             
             SaveStateValue(UseTempFiles, useTempFiles);
@@ -161,7 +161,7 @@ namespace Welririx.Content.Editor
             if (result.IsSuccess)
             {
                 SaveStateValue(RootPath, rootPath);
-                SaveStateValue(OrigFileNameMon, fileName);
+                SaveStateValue(OrigFileName, fileName);
                 SaveStateValue(ComponentMoniker, componentMoniker);
 
                 SaveStateValue(AgencyMoniker, agencyMoniker);
@@ -204,7 +204,7 @@ namespace Welririx.Content.Editor
             // mix state from an earlier session.
             base.CleanUpStateSettings();
 
-            ClearStateValue(OrigFileNameMon);
+            ClearStateValue(OrigFileName);
             ClearStateValue(PagesAppletMoniker);
             ClearStateValue(UseTempFiles);
             ClearStateValue(ComponentMoniker);
@@ -265,7 +265,7 @@ namespace Welririx.Content.Editor
             if (GetStateValue(SessionSaveOccured) != null &&
                 (bool)GetStateValue(SessionSaveOccured))
             {
-                string fileName = GetStateValue(OrigFileNameMon) as string;
+                string fileName = GetStateValue(OrigFileName) as string;
 
                 string moniker = null;
 				// An applet moniker takes precedence. For agency sessions the agency moniker is
@@ -349,7 +349,7 @@ namespace Welririx.Content.Editor
             BusObjPageItem item = null;
             string pageName = null;
             string defaultRootPath = null;
-            string userControlName = GetStateValue(OrigFileNameMon) as string;
+            string userControlName = GetStateValue(OrigFileName) as string;
             result = PageFinder.ReturnPagesForMoniker(VContext.Page, moniker, 
                 out defaultRootPath, out pages);
             if (result.IsSuccess)
@@ -483,7 +483,7 @@ namespace Welririx.Content.Editor
 
             manager = null;
 
-            string userControlName = GetStateValue (OrigFileNameMon) as string;
+            string userControlName = GetStateValue (OrigFileName) as string;
 
             // The stored extension root path is appended to the configured source path. The file
             // name is then appended to that combined path.
