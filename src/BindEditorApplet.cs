@@ -1414,16 +1414,7 @@ namespace Welririx.Content.Editor
                             {
                                 if (!typeof(IComponentCollection).IsAssignableFrom(parentType))
                                 {
-                                    // When parentType, an interface say, does not declare the
-                                    // public static GetTableNameOfChildCollection, the type of its
-                                    // instance is asked, as PopulateType does.
-                                    MethodInfo mi = parentType.GetMethod("GetTableNameOfChildCollection", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
-                                    IComponent comp = mi == null ? this.GetInstance(parentType, tss) : null;
-                                    if (comp != null)
-                                    {
-                                        mi = comp.GetType().GetMethod("GetTableNameOfChildCollection", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
-                                    }
-                                    object answer = mi == null ? null : mi.Invoke(null, new object[] { text });
+                                    object answer = GetTableNameOfChildCollection(parentType, text, tss);
                                     if (answer == null)
                                     {
                                         return result;
@@ -1924,6 +1915,25 @@ namespace Welririx.Content.Editor
         }
 
         /// <summary>
+        /// Asks the public static GetTableNameOfChildCollection of the type, or, when the type (an
+        /// interface say) does not declare it, of the type of its instance. With no such method
+        /// the answer is null.
+        /// </summary>
+        private object GetTableNameOfChildCollection(Type type, string memberName, TreeSelectionState tss)
+        {
+            MethodInfo mi = type.GetMethod("GetTableNameOfChildCollection", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
+            if (mi == null)
+            {
+                IComponent comp = this.GetInstance(type, tss);
+                if (comp != null)
+                {
+                    mi = comp.GetType().GetMethod("GetTableNameOfChildCollection", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
+                }
+            }
+            return mi == null ? null : mi.Invoke(null, new object[] { memberName });
+        }
+
+        /// <summary>
         /// The first public GetSchemaTable found up the hierarchy is invoked as a static method
         /// with one SchemaTable argument. The table is filled into args[0].
         /// </summary>
@@ -2092,20 +2102,7 @@ namespace Welririx.Content.Editor
                                         {
                                             if (!typeof(IComponentCollection).IsAssignableFrom(baseNode))
                                             {
-                                                MethodInfo mi = baseNode.GetMethod("GetTableNameOfChildCollection", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
-                                                object answer = null;
-                                                if (mi == null)
-                                                {
-                                                    IComponent comp = this.GetInstance(baseNode, tss);
-                                                    if (comp != null)
-                                                    {
-                                                        mi = comp.GetType().GetMethod("GetTableNameOfChildCollection", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
-                                                    }
-                                                }
-                                                if (mi != null)
-                                                {
-                                                    answer = mi.Invoke(null, new object[] { pi.Name });
-                                                }
+                                                object answer = GetTableNameOfChildCollection(baseNode, pi.Name, tss);
                                                 if (answer == null)
                                                 {
                                                     items.Remove(pi.Name);
